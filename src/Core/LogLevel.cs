@@ -1,0 +1,16 @@
+using System.Text.Json;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace EvroLin.Core;
+
+/// <summary>
+/// Ordered by severity from Debug upward.
+/// </summary>
+public enum LogLevel
+{
+    Debug,
+    Info,
+    Warning,
+    Error,
+}
