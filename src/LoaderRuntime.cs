@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.UI;
+using EvroLin.Core;
 using EvroLin.Extensions;
+using EvroLin.Ribbon;
 
 namespace EvroLin;
 
@@ -14,9 +17,23 @@ public static class LoaderRuntime
 
     public static List<ExtensionInfo> Extensions { get; set; } = new List<ExtensionInfo>();
 
+    /// <summary>Reads config and extensions again and rebuilds the ribbon in place.</summary>
     public static ReloadSummary Reload(UIApplication app)
     {
-        throw new NotImplementedException("issue 3");
+        CAConfig.Invalidate();
+        List<string> before = Extensions.Select(e => e.Name).ToList();
+        Extensions = ExtensionParser.LoadAll();
+        IconLoader.ClearCache();
+        RibbonBuilder.Build(new UIAppHost(app), Extensions);
+        List<string> now = Extensions.Select(e => e.Name).ToList();
+        return new ReloadSummary
+        {
+            Enabled = Extensions.Count(e => e.Enabled),
+            Tools = RibbonBuilder.VisibleCommandCount,
+            Added = now.Except(before, StringComparer.OrdinalIgnoreCase).ToList(),
+            Removed = before.Except(now, StringComparer.OrdinalIgnoreCase).ToList(),
+            Warnings = Extensions.SelectMany(e => e.Warnings).ToList(),
+        };
     }
 }
 
