@@ -9,18 +9,10 @@ namespace EvroLin.Tests;
 
 public class LoadingTests
 {
-    /// <summary>TestEnv.Fresh, plus the XDG_CONFIG_HOME folder: .NET ignores ApplicationData when it is missing.</summary>
-    private static string Fresh()
-    {
-        string root = TestEnv.Fresh();
-        Directory.CreateDirectory(Path.Combine(root, "config"));
-        return root;
-    }
-
     [Fact]
     public void ExtensionTreeParsesIntoTabsPanelsAndNodes()
     {
-        Fresh();
+        TestEnv.Fresh();
         string ext = Path.Combine(Paths.UserExtensionsDir, "Demo.extension");
         string panelDir = Path.Combine(ext, "Demo.tab", "Main.panel");
         string a = Path.Combine(panelDir, "A.pushbutton");
@@ -84,7 +76,7 @@ public class LoadingTests
     [Fact]
     public void EachSearchRootGivesItsOriginAndTheFirstRootHoldingANameWins()
     {
-        string root = Fresh();
+        string root = TestEnv.Fresh();
         string id = Guid.NewGuid().ToString("N").Substring(0, 6);
         string same = "Same" + id, machine = "Machine" + id;
         bool hadMachineDir = Directory.Exists(Paths.MachineDataDir);
@@ -122,7 +114,7 @@ public class LoadingTests
     [Fact]
     public void ConfigIsSavedAndLoadedAgainAndUnreadableConfigGivesDefaults()
     {
-        Fresh();
+        TestEnv.Fresh();
         CAConfig cfg = CAConfig.Load();
         cfg.DefaultEngine = "ipy2";
         cfg.CustomExtensionPaths.Add("%APPDATA%/tools");
