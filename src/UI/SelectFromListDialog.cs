@@ -1,11 +1,63 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace EvroLin.UI;
 
+/// <summary>Modal list to pick one or several of the given items, with a text filter.</summary>
 public class SelectFromListDialog : Window
 {
+    readonly List<object> _items;
+    readonly ListBox _list;
+
+    SelectFromListDialog(IEnumerable items, string title, bool multiselect, string buttonName)
+    {
+        Theme.ApplyWindow(this, title, 420, 480);
+        _items = items.Cast<object>().ToList();
+        var filter = Theme.TextBox();
+        filter.ToolTip = "Filter";
+        _list = new ListBox
+        {
+            ItemsSource = _items,
+            SelectionMode = multiselect ? SelectionMode.Multiple : SelectionMode.Single,
+            BorderBrush = Theme.Border,
+            Margin = new Thickness(4)
+        };
+        filter.TextChanged += (s, e) => _list.Items.Filter = o =>
+            (Convert.ToString(o) ?? string.Empty).IndexOf(filter.Text, StringComparison.OrdinalIgnoreCase) >= 0;
+        var ok = Theme.Button(string.IsNullOrEmpty(buttonName) ? "Select" : buttonName, true, (s, e) => DialogResult = true);
+        ok.IsDefault = true;
+        ok.IsEnabled = false;
+        _list.SelectionChanged += (s, e) => ok.IsEnabled = _list.SelectedItems.Count > 0;
+        if (!multiselect)
+            _list.MouseDoubleClick += (s, e) => { if (_list.SelectedItem != null) DialogResult = true; };
+        var cancel = Theme.Button("Cancel");
+        cancel.IsCancel = true;
+
+        var root = new Grid { Margin = new Thickness(16, 12, 16, 12) };
+        root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        root.RowDefinitions.Add(new RowDefinition());
+        root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        var buttons = MessageDialog.ButtonRow(ok, cancel);
+        Grid.SetRow(_list, 1);
+        Grid.SetRow(buttons, 2);
+        root.Children.Add(filter);
+        root.Children.Add(_list);
+        root.Children.Add(buttons);
+        Content = root;
+        Loaded += (s, e) => filter.Focus();
+    }
+
+    /// <summary>The chosen items in their original order, or null on cancel.</summary>
     public static IList Ask(IEnumerable items, string title, bool multiselect, string buttonName)
-        => throw new NotImplementedException("issue 5");
+    {
+        var dialog = new SelectFromListDialog(items, title, multiselect, buttonName);
+        WindowHelper.SetOwner(dialog, WindowHelper.RevitHandle);
+        if (dialog.ShowDialog() != true) return null;
+        var chosen = dialog._list.SelectedItems.Cast<object>().ToList();
+        return dialog._items.Where(chosen.Contains).ToList();
+    }
 }
