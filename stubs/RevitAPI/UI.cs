@@ -117,15 +117,9 @@ namespace Autodesk.Revit.UI
         }
     }
 
-    public class UIControlledApplication
+    /// <summary>The ribbon calls UIControlledApplication and UIApplication share.</summary>
+    public abstract class RibbonApplication
     {
-        public UIControlledApplication(ControlledApplication controlledApplication)
-        {
-            ControlledApplication = controlledApplication;
-        }
-
-        public ControlledApplication ControlledApplication { get; }
-
         public IntPtr MainWindowHandle => IntPtr.Zero;
 
         public void CreateRibbonTab(string tabName) => RibbonStore.CreateTab(tabName);
@@ -139,7 +133,17 @@ namespace Autodesk.Revit.UI
         public List<RibbonPanel> GetRibbonPanels(Tab tab) => RibbonStore.GetPanels(RibbonStore.BuiltIn(tab));
     }
 
-    public class UIApplication
+    public class UIControlledApplication : RibbonApplication
+    {
+        public UIControlledApplication(ControlledApplication controlledApplication)
+        {
+            ControlledApplication = controlledApplication;
+        }
+
+        public ControlledApplication ControlledApplication { get; }
+    }
+
+    public class UIApplication : RibbonApplication
     {
         public UIApplication(Application application)
         {
@@ -153,18 +157,6 @@ namespace Autodesk.Revit.UI
         public Application Application { get; }
 
         public UIDocument ActiveUIDocument { get; set; }
-
-        public IntPtr MainWindowHandle => IntPtr.Zero;
-
-        public void CreateRibbonTab(string tabName) => RibbonStore.CreateTab(tabName);
-
-        public RibbonPanel CreateRibbonPanel(string tabName, string panelName) => RibbonStore.CreatePanel(tabName, panelName);
-
-        public RibbonPanel CreateRibbonPanel(Tab tab, string panelName) => RibbonStore.CreatePanel(RibbonStore.BuiltIn(tab), panelName);
-
-        public List<RibbonPanel> GetRibbonPanels(string tabName) => RibbonStore.GetPanels(tabName);
-
-        public List<RibbonPanel> GetRibbonPanels(Tab tab) => RibbonStore.GetPanels(RibbonStore.BuiltIn(tab));
     }
 
     public enum ExternalEventRequest
