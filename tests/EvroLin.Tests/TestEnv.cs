@@ -21,7 +21,9 @@ public static class TestEnv
     public static string Fresh()
     {
         Root = Path.Combine(Path.GetTempPath(), "evrolin-tests-" + Environment.ProcessId, Guid.NewGuid().ToString("N").Substring(0, 8));
-        Directory.CreateDirectory(Root);
+        // GetFolderPath answers "" for an XDG folder that does not exist, so both are created.
+        Directory.CreateDirectory(Path.Combine(Root, "config"));
+        Directory.CreateDirectory(Path.Combine(Root, "data"));
         if (Directory.Exists(Home)) Directory.Delete(Home, true);
         Directory.CreateDirectory(Path.Combine(Home, "extensions"));
         Environment.SetEnvironmentVariable("EVROLIN_HOME", Home);
