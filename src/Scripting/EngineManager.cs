@@ -41,7 +41,10 @@ public static class EngineManager
     private static int Run(IDictionary<string, object> request)
     {
         var key = (string)request["EngineKey"];
-        var engine = key == null ? Python.CreateEngine() : Kept.GetOrAdd(key, _ => Python.CreateEngine());
+        // Debug code is compiled by the engine, so a debug run keeps an engine of its own.
+        var debug = (bool)request["Debug"];
+        var engineOptions = new Dictionary<string, object> { ["Debug"] = debug };
+        var engine = key == null ? Python.CreateEngine(engineOptions) : Kept.GetOrAdd(key + (debug ? "|debug" : ""), _ => Python.CreateEngine(engineOptions));
         string path = (string)request["ScriptPath"];
         engine.SetSearchPaths((string[])request["SearchPaths"]);
         foreach (var asm in (Assembly[])request["References"])

@@ -26,7 +26,7 @@ public class ScriptingTests
     private static readonly ExternalCommandData Data = new ExternalCommandData { Application = new UIApplication(new Application("2026")) };
 
     /// <summary>Writes the script as a bundle's script.py and runs it with the request ScriptExecutor builds.</summary>
-    private static (int Code, string Out, string Err, IDictionary<string, object> Request) Run(EngineProxy engine, string source, string key = null)
+    private static (int Code, string Out, string Err, IDictionary<string, object> Request) Run(EngineProxy engine, string source, string key = null, bool debug = false)
     {
         string script = TestEnv.Write(Path.Combine(TestEnv.Root, "Demo.extension", "Tab.tab", "Panel.panel", Guid.NewGuid().ToString("N") + ".pushbutton", "script.py"), source);
         var output = new StringWriter();
@@ -40,7 +40,7 @@ public class ScriptingTests
             { "Argv", new[] { script, "-x" } },
             { "Output", output },
             { "ErrorOutput", errors },
-            { "Debug", false },
+            { "Debug", debug },
             { "References", new[] { typeof(Document).Assembly, typeof(ScriptExecutor).Assembly } },
         };
         return (engine.Run(request), output.ToString(), errors.ToString(), request);
@@ -87,7 +87,7 @@ public class ScriptingTests
     }
 
     [Fact]
-    public void EngineKeyKeepsStateBetweenRunsAndNullKeyStartsFresh()
+    public void EngineKeyKeepsStateBetweenRunsAndDebugOrNullKeyStartsFresh()
     {
         TestEnv.Fresh();
         var engine = EngineManager.Get("ipy3");
@@ -96,6 +96,7 @@ public class ScriptingTests
 
         Assert.Equal("1\n", Run(engine, count, "k").Out);
         Assert.Equal("2\n", Run(engine, count, "k").Out);
+        Assert.Equal("1\n", Run(engine, count, "k", debug: true).Out);
         Assert.Equal("1\n", Run(engine, count).Out);
         Assert.Equal("1\n", Run(engine, count).Out);
         engine.Reset();
