@@ -11,12 +11,6 @@ namespace EvroLin.Core
     {
         private static readonly object Sync = new object();
 
-        /// <summary>Today's log file, e.g. EvroLin_20261213.log.</summary>
-        public static string CurrentFile
-        {
-            get { return Path.Combine(Paths.LogsDir, "EvroLin_" + DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".log"); }
-        }
-
         public static void Debug(string message) { Write(LogLevel.Debug, message, null); }
 
         public static void Info(string message) { Write(LogLevel.Info, message, null); }
@@ -34,8 +28,9 @@ namespace EvroLin.Core
             {
                 lock (Sync)
                 {
-                    Paths.EnsureDir(Paths.LogsDir);
-                    File.AppendAllText(CurrentFile, line);
+                    // One file a day, e.g. EvroLin_20261213.log.
+                    string file = Path.Combine(Paths.EnsureDir(Paths.LogsDir), "EvroLin_" + DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".log");
+                    File.AppendAllText(file, line);
                 }
             }
             catch

@@ -20,7 +20,6 @@ public sealed class ExtensionInfo
     public ExtensionState State;
     public string Version;
     public string Author;
-    public string Description;
     public string Category;
     public string DefaultEngine;
     /// <summary>The lib folder when the extension has one, else null.</summary>

@@ -99,7 +99,6 @@ public static class ExtensionParser
         ext.Version = MiniJson.GetString(meta, "version", null);
         ext.Title = MiniJson.GetString(meta, "title", null);
         ext.Author = MiniJson.GetString(meta, "author", null);
-        ext.Description = MiniJson.GetString(meta, "description", null);
         ext.Category = MiniJson.GetString(meta, "category", null);
         ext.DefaultEngine = Engine(meta);
 

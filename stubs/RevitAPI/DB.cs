@@ -52,7 +52,6 @@ namespace Autodesk.Revit.DB
 
     public class ElementSet : List<Element>
     {
-        public bool IsEmpty => Count == 0;
     }
 
     public class Document

@@ -105,8 +105,6 @@ namespace Autodesk.Revit.UI
 
         public bool Visible { get; set; } = true;
 
-        public bool Enabled { get; set; } = true;
-
         public ContextualHelp ContextualHelp { get; private set; }
 
         public void SetContextualHelp(ContextualHelp help) => ContextualHelp = help;
@@ -179,16 +177,11 @@ namespace Autodesk.Revit.UI
         internal RibbonPanel(string name)
         {
             Name = name;
-            Title = name;
         }
 
         public string Name { get; }
 
-        public string Title { get; set; }
-
         public bool Visible { get; set; } = true;
-
-        public bool Enabled { get; set; } = true;
 
         public int SeparatorCount { get; private set; }
 

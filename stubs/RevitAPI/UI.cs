@@ -235,7 +235,7 @@ namespace Autodesk.Revit.UI
 
     public static class UIThemeManager
     {
-        public static UITheme CurrentTheme { get; set; } = UITheme.Light;
+        public static UITheme CurrentTheme { get; } = UITheme.Light;
     }
 }
 
