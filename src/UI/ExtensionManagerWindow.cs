@@ -164,6 +164,9 @@ public class ExtensionManagerWindow : Window
         _status.Text = "";
         if (r.Success)
         {
+            // Links and removals change the folder list, so Save must not write an old one back.
+            _paths.Items.Clear();
+            foreach (var f in CAConfig.Load().CustomExtensionPaths) _paths.Items.Add(f);
             LoadExtensions();
             Hint();
             then?.Invoke();
@@ -222,7 +225,8 @@ public class ExtensionManagerWindow : Window
     }
 
     void ShowCatalog() => _catGrid.ItemsSource = _entries
-        .Select(e => new CatalogRow(e, _installed.FirstOrDefault(i => string.Equals(i.Name, e.Name, StringComparison.OrdinalIgnoreCase))))
+        .Select(e => new CatalogRow(e, _installed.FirstOrDefault(i => string.Equals(i.Name, e.Name, StringComparison.OrdinalIgnoreCase)
+                                                                     || string.Equals(i.State?.CatalogId, e.Name, StringComparison.OrdinalIgnoreCase))))
         .ToList();
 
     async void LoadCatalogs()

@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +6,7 @@ using System.Windows.Controls;
 
 namespace EvroLin.UI;
 
-/// <summary>Modal list to pick one or several of the given items, with a text filter.</summary>
+/// <summary>Modal list to pick one or several of the given items.</summary>
 public class SelectFromListDialog : Window
 {
     readonly List<object> _items;
@@ -17,8 +16,6 @@ public class SelectFromListDialog : Window
     {
         Theme.ApplyWindow(this, title, 420, 480);
         _items = items.Cast<object>().ToList();
-        var filter = Theme.TextBox();
-        filter.ToolTip = "Filter";
         _list = new ListBox
         {
             ItemsSource = _items,
@@ -26,8 +23,6 @@ public class SelectFromListDialog : Window
             BorderBrush = Theme.Border,
             Margin = new Thickness(4)
         };
-        filter.TextChanged += (s, e) => _list.Items.Filter = o =>
-            (Convert.ToString(o) ?? string.Empty).IndexOf(filter.Text, StringComparison.OrdinalIgnoreCase) >= 0;
         var ok = Theme.Button(string.IsNullOrEmpty(buttonName) ? "Select" : buttonName, true, (s, e) => DialogResult = true);
         ok.IsDefault = true;
         ok.IsEnabled = false;
@@ -38,17 +33,13 @@ public class SelectFromListDialog : Window
         cancel.IsCancel = true;
 
         var root = new Grid { Margin = new Thickness(16, 12, 16, 12) };
-        root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         root.RowDefinitions.Add(new RowDefinition());
         root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         var buttons = MessageDialog.ButtonRow(ok, cancel);
-        Grid.SetRow(_list, 1);
-        Grid.SetRow(buttons, 2);
-        root.Children.Add(filter);
+        Grid.SetRow(buttons, 1);
         root.Children.Add(_list);
         root.Children.Add(buttons);
         Content = root;
-        Loaded += (s, e) => filter.Focus();
     }
 
     /// <summary>The chosen items in their original order, or null on cancel.</summary>

@@ -1,10 +1,14 @@
 // Stand-in for Revit: reads a .addin manifest, starts the add-in it names, prints the ribbon the
 // add-in built and, given a button name, runs that button's command as a click in Revit would.
+// As in Revit, all of this runs on one STA UI thread, whose message loop keeps running while
+// windows the add-in opened are open.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Threading;
 using System.Xml.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
@@ -15,55 +19,76 @@ if (args.Length == 0)
     Console.WriteLine("Usage: RevitHost <path to CATools.addin> [button name]");
     return 2;
 }
-string addinFile = Path.GetFullPath(args[0]);
-XElement addin = XDocument.Load(addinFile).Descendants("AddIn").First();
-string assembly = Path.Combine(Path.GetDirectoryName(addinFile), (string)addin.Element("Assembly"));
-var app = (IExternalApplication)Assembly.LoadFrom(assembly).CreateInstance((string)addin.Element("FullClassName"));
+int exitCode = 0;
+var uiThread = new Thread(() => exitCode = Host(args));
+uiThread.SetApartmentState(ApartmentState.STA);
+uiThread.Start();
+uiThread.Join();
+return exitCode;
 
-var controlled = new ControlledApplication("2026");
-Console.WriteLine("OnStartup: " + app.OnStartup(new UIControlledApplication(controlled)));
-var application = new Application("2026");
-var uiapp = new UIApplication(application);
-controlled.RaiseApplicationInitialized(application);
-
-string Text(RibbonItem item) => (item.ItemText ?? string.Empty).Replace("\n", " ");
-void Print(RibbonItem item, string indent)
-    => Console.WriteLine(indent + item.Name + " \"" + Text(item) + "\"" + (item is PushButton p ? " -> " + p.ClassName : string.Empty));
-
-var buttons = new List<PushButton>();
-foreach (string tab in RibbonStore.TabNames)
+static int Host(string[] args)
 {
-    Console.WriteLine("Tab " + tab);
-    foreach (RibbonPanel panel in uiapp.GetRibbonPanels(tab))
+    // The UI thread's message loop; only the host ends it, so a modal dialog closing cannot.
+    var wpf = new System.Windows.Application { ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown };
+    string addinFile = Path.GetFullPath(args[0]);
+    XElement addin = XDocument.Load(addinFile).Descendants("AddIn").First();
+    string assembly = Path.Combine(Path.GetDirectoryName(addinFile), (string)addin.Element("Assembly"));
+    var app = (IExternalApplication)Assembly.LoadFrom(assembly).CreateInstance((string)addin.Element("FullClassName"));
+
+    var controlled = new ControlledApplication("2026");
+    Console.WriteLine("OnStartup: " + app.OnStartup(new UIControlledApplication(controlled)));
+    var application = new Application("2026");
+    var uiapp = new UIApplication(application);
+    controlled.RaiseApplicationInitialized(application);
+
+    string Text(RibbonItem item) => (item.ItemText ?? string.Empty).Replace("\n", " ");
+    void Print(RibbonItem item, string indent)
+        => Console.WriteLine(indent + item.Name + " \"" + Text(item) + "\"" + (item is PushButton p ? " -> " + p.ClassName : string.Empty));
+
+    var buttons = new List<PushButton>();
+    foreach (string tab in RibbonStore.TabNames)
     {
-        Console.WriteLine("  Panel " + panel.Name);
-        foreach (RibbonItem item in panel.GetItems())
+        Console.WriteLine("Tab " + tab);
+        foreach (RibbonPanel panel in uiapp.GetRibbonPanels(tab))
         {
-            Print(item, "    ");
-            if (item is PushButton push)
+            Console.WriteLine("  Panel " + panel.Name);
+            foreach (RibbonItem item in panel.GetItems())
             {
-                buttons.Add(push);
-            }
-            foreach (PushButton child in (item as PulldownButton)?.GetItems() ?? new List<PushButton>())
-            {
-                Print(child, "      ");
-                buttons.Add(child);
+                Print(item, "    ");
+                if (item is PushButton push)
+                {
+                    buttons.Add(push);
+                }
+                foreach (PushButton child in (item as PulldownButton)?.GetItems() ?? new List<PushButton>())
+                {
+                    Print(child, "      ");
+                    buttons.Add(child);
+                }
             }
         }
     }
-}
 
-if (args.Length > 1)
-{
-    PushButton button = buttons.FirstOrDefault(b => b.Name == args[1] || Text(b) == args[1]);
-    if (button == null)
+    if (args.Length > 1)
     {
-        Console.WriteLine("No button named " + args[1]);
-        return 1;
+        PushButton button = buttons.FirstOrDefault(b => b.Name == args[1] || Text(b) == args[1]);
+        if (button == null)
+        {
+            Console.WriteLine("No button named " + args[1]);
+            return 1;
+        }
+        var command = (IExternalCommand)Assembly.LoadFrom(button.AssemblyName).CreateInstance(button.ClassName);
+        string message = null;
+        Result result = command.Execute(new ExternalCommandData { Application = uiapp }, ref message, new ElementSet());
+        Console.WriteLine(button.ClassName + ": " + result + (string.IsNullOrEmpty(message) ? string.Empty : " (" + message + ")"));
     }
-    var command = (IExternalCommand)Assembly.LoadFrom(button.AssemblyName).CreateInstance(button.ClassName);
-    string message = null;
-    Result result = command.Execute(new ExternalCommandData { Application = uiapp }, ref message, new ElementSet());
-    Console.WriteLine(button.ClassName + ": " + result + (string.IsNullOrEmpty(message) ? string.Empty : " (" + message + ")"));
+
+    if (wpf.Windows.Count > 0)
+    {
+        // Windows left open (script output, toasts, modeless tools) run until the last one closes.
+        var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
+        timer.Tick += (s, e) => { if (wpf.Windows.Count == 0) wpf.Shutdown(); };
+        timer.Start();
+        wpf.Run();
+    }
+    return 0;
 }
-return 0;
