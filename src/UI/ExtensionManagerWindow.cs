@@ -146,7 +146,7 @@ public class ExtensionManagerWindow : Window
 
     /// <summary>
     /// Runs an install job on a worker thread with its progress in the status line and the tabs
-    /// disabled, then shows its message; a success reloads the list and calls then.
+    /// disabled, then shows its message; a success reloads the lists and calls then.
     /// </summary>
     async void Run(string what, Func<IProgress<string>, InstallResult> job, Action then = null)
     {
