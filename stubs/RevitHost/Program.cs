@@ -1,7 +1,7 @@
 // Stand-in for Revit: reads a .addin manifest, starts the add-in it names, prints the ribbon the
 // add-in built and, given a button name, runs that button's command as a click in Revit would.
 // As in Revit, all of this runs on one STA UI thread, whose message loop keeps running while
-// windows the add-in opened are open.
+// windows the add-in opened are shown.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -82,11 +82,13 @@ static int Host(string[] args)
         Console.WriteLine(button.ClassName + ": " + result + (string.IsNullOrEmpty(message) ? string.Empty : " (" + message + ")"));
     }
 
-    if (wpf.Windows.Count > 0)
+    // Only shown windows count: one made but never shown (output with only progress) can't be closed.
+    bool AnyShown() => wpf.Windows.Cast<System.Windows.Window>().Any(w => w.IsVisible);
+    if (AnyShown())
     {
         // Windows left open (script output, toasts, modeless tools) run until the last one closes.
         var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
-        timer.Tick += (s, e) => { if (wpf.Windows.Count == 0) wpf.Shutdown(); };
+        timer.Tick += (s, e) => { if (!AnyShown()) wpf.Shutdown(); };
         timer.Start();
         wpf.Run();
     }
