@@ -368,8 +368,8 @@ public sealed class ScriptOutput
 
     internal void AppendText(string text, bool isError)
     {
-        // Output after Close is discarded, as is empty text.
-        if (string.IsNullOrEmpty(text) || _closedByScript) return;
+        // Output after Close is discarded. Empty text is a blank line, one that a bare print() wrote.
+        if (text == null || _closedByScript) return;
         // CRLF is normalised first so splitting on '\n' leaves no stray '\r'.
         var lines = text.Replace("\r\n", "\n").Split('\n');
         OnUi(w => w.AppendLines(lines, isError));

@@ -231,6 +231,12 @@ namespace EvroLin.Core
                     continue;
                 }
                 int ind = raw.Length - raw.TrimStart().Length;
+                // A line not deeper than the owning key can only be a whole-line comment or
+                // document marker, which Lines dropped; it is not part of the block.
+                if (ind <= parentIndent)
+                {
+                    continue;
+                }
                 if (contentIndent < 0)
                 {
                     // The first non-blank line fixes the content indent; a later line indented
@@ -344,12 +350,14 @@ namespace EvroLin.Core
             {
                 char c = text[i];
                 // Quote state is tracked so a '#' inside quotes is kept; escaped quotes are not
-                // recognized and flip the state.
-                if (c == '\'' && !inDouble)
+                // recognized and flip the state. A quote after a letter or digit opens nothing, so an
+                // apostrophe inside an unquoted word does not.
+                bool opens = i == 0 || !char.IsLetterOrDigit(text[i - 1]);
+                if (c == '\'' && !inDouble && (inSingle || opens))
                 {
                     inSingle = !inSingle;
                 }
-                else if (c == '"' && !inSingle)
+                else if (c == '"' && !inSingle && (inDouble || opens))
                 {
                     inDouble = !inDouble;
                 }

@@ -319,11 +319,11 @@ namespace EvroLin.Ribbon
             gen++;
             NameGeneration[key] = gen;
             Items.Remove(key);
-            rec.Used = false;
-            // The old ribbon item cannot be deleted, so its record moves under a distinct key with
-            // Used false. ApplyVisibility then hides it, and the original key is free for the
-            // replacement. For example, the second retire of "a.b" stores it as "a.b#retired2".
-            Items[key + "#retired" + gen] = rec; // keep it so ApplyVisibility hides it
+            // The old ribbon item cannot be deleted, so its record moves under a distinct key and
+            // keeps its Used flag: ApplyVisibility hides it unless a node sharing the id already
+            // claimed it this pass, and the original key is free for the replacement. For example,
+            // the second retire of "a.b" stores it as "a.b#retired2".
+            Items[key + "#retired" + gen] = rec; // keep it for ApplyVisibility
         }
 
         /// <summary>

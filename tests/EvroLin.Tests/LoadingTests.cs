@@ -21,7 +21,7 @@ public class LoadingTests
         Directory.CreateDirectory(Path.Combine(ext, "lib"));
         TestEnv.Write(Path.Combine(panelDir, "type.yaml"), "layout:\n  - B\n  - \"---\"\n  - Grp.pulldown\n  - \">>>\"\n  - A\n");
         foreach (string f in new[] { "script.py", "config.py", "icon.png" }) TestEnv.Write(Path.Combine(a, f));
-        TestEnv.Write(Path.Combine(a, "type.yaml"), "title: Run A\ncontext: selection\nengine: ipy27\nclean_engine: true\n");
+        TestEnv.Write(Path.Combine(a, "type.yaml"), "tooltip: |\n  Runs A\n  on the selection\n# note\ntitle: Run A\ncontext: selection\nengine: ipy27\nclean_engine: true\n");
         TestEnv.Write(Path.Combine(panelDir, "B.urlbutton", "type.yaml"), "hyperlink: http://127.0.0.1/\n");
         TestEnv.Write(Path.Combine(panelDir, "Grp.pulldown", "type.yaml"), "text_only: yes\n");
         TestEnv.Write(Path.Combine(panelDir, "Grp.pulldown", "Y.invokebutton", "type.yaml"), "assembly: My.dll\ncommand_class: My.Cmd\n");
@@ -51,6 +51,7 @@ public class LoadingTests
 
         UiNode run = panel.Children[4];
         Assert.Equal(("Run A", "selection", "ipy2", true), (run.Title, run.Context, run.Engine, run.CleanEngine));
+        Assert.Equal("Runs A\non the selection\n", run.Tooltip);
         Assert.Equal((Path.Combine(a, "script.py"), Path.Combine(a, "config.py"), Path.Combine(a, "icon.png"), null),
             (run.ScriptPath, run.ConfigScriptPath, run.IconPath, run.IconDarkPath));
         Assert.Equal("Demo/Demo.tab/Main.panel/A.pushbutton", run.UniqueId);
