@@ -1,20 +1,17 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Windows;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using EvroLin.Core;
 using EvroLin.UI;
 using Microsoft.Win32;
 using RevitApp = Autodesk.Revit.UI.UIApplication;
-using RevitDocument = Autodesk.Revit.DB.Document;
 
 namespace EvroLin.Api;
 

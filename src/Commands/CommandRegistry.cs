@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using EvroLin.Core;
 using EvroLin.Extensions;
-using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
 
 namespace EvroLin.Commands
 {

@@ -1,7 +1,3 @@
-using System.Text.Json;
-using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
-
 namespace EvroLin.Core;
 
 /// <summary>

@@ -9,7 +9,6 @@ using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using EvroLin.Core;
 
 namespace EvroLin.Extensions

@@ -1,7 +1,3 @@
-using System.Collections.Generic;
-using System.Text.Json;
-using EvroLin.Core;
-
 namespace EvroLin.Extensions;
 
 /// <summary>

@@ -1,9 +1,5 @@
-using System.Collections;
 using System.Collections.Generic;
-using System.Dynamic;
 using Autodesk.Revit.UI;
-using EvroLin.Core;
-using EvroLin.UI;
 
 namespace EvroLin.Ribbon;
 

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Autodesk.Revit.Attributes;
-using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using EvroLin.Core;
-using EvroLin.Extensions;
-using EvroLin.Scripting;
 
 namespace EvroLin.Ribbon
 {

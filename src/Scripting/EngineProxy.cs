@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Autodesk.Revit.Attributes;
-using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Selection;
-using EvroLin.Core;
 
 namespace EvroLin.Scripting;
 

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using EvroLin.Api;
 using EvroLin.Core;
 using EvroLin.Extensions;
-using EvroLin.Ribbon;
 
 namespace EvroLin.Scripting
 {
