@@ -274,20 +274,20 @@ namespace EvroLin.Core
                 }
                 sb.Append(b);
             }
-            string folded_ = sb.ToString();
+            string foldedText = sb.ToString();
             if (!strip)
             {
-                folded_ += "\n";
+                foldedText += "\n";
             }
             if (keepTrailing)
             {
-                folded_ += "\n";
+                foldedText += "\n";
             }
             if (strip)
             {
-                folded_ = folded_.TrimEnd('\n');
+                foldedText = foldedText.TrimEnd('\n');
             }
-            return folded_;
+            return foldedText;
         }
 
         private static bool IsQuoted(string s)

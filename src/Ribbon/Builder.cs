@@ -142,9 +142,9 @@ namespace EvroLin.Ribbon
                         }
                         panel.Used = true;
 
-                        foreach (var paneltag in group)
+                        foreach (var panelNode in group)
                         {
-                            foreach (var node in paneltag.Children)
+                            foreach (var node in panelNode.Children)
                             {
                                 try
                                 {
@@ -551,10 +551,10 @@ namespace EvroLin.Ribbon
 
         private static PushButtonData CreatePushButtonData(UiNode node)
         {
-            var cCommand = CommandRegistry.Assign(node);
-            if (cCommand == null) return null;
+            var commandClass = CommandRegistry.Assign(node);
+            if (commandClass == null) return null;
 
-            var data = new PushButtonData(NameFor(node), node.Title, CommandRegistry.AssemblyPath, cCommand)
+            var data = new PushButtonData(NameFor(node), node.Title, CommandRegistry.AssemblyPath, commandClass)
             {
                 ToolTip = TooltipFor(node),
                 LongDescription = LongDescriptionFor(node),

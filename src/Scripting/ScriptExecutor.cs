@@ -199,7 +199,7 @@ namespace EvroLin.Scripting
                 }
             };
 
-            var sw = DateTime.Now;
+            var started = DateTime.Now;
             int code;
             try
             {
@@ -232,7 +232,7 @@ namespace EvroLin.Scripting
                 }
             }
 
-            Logger.Debug("Ran " + scriptPath + " [" + engineId + "] code=" + code + " in " + (DateTime.Now - sw).TotalMilliseconds.ToString("0") + " ms");
+            Logger.Debug("Ran " + scriptPath + " [" + engineId + "] code=" + code + " in " + (DateTime.Now - started).TotalMilliseconds.ToString("0") + " ms");
             return code;
         }
     }

@@ -44,9 +44,9 @@ public class UpdateWindow : Window
         _status.Margin = new Thickness(0, 12, 0, 6);
         root.Children.Add(_status);
 
-        var nl = Theme.Label("What's New", 12, true, Theme.Muted);
-        nl.Margin = new Thickness(0, 8, 0, 4);
-        root.Children.Add(nl);
+        var notesLabel = Theme.Label("What's New", 12, true, Theme.Muted);
+        notesLabel.Margin = new Thickness(0, 8, 0, 4);
+        root.Children.Add(notesLabel);
         _notes = new StackPanel { Margin = new Thickness(2, 0, 0, 0) };
         var notesCard = Theme.Card(_notes, new Thickness(0));
         notesCard.MinHeight = 96;
@@ -103,8 +103,7 @@ public class UpdateWindow : Window
         // go, including in the error branch.
         _downloadUrl = string.IsNullOrWhiteSpace(info.DownloadUrl) ? BrandLinks.Website : info.DownloadUrl;
 
-        // Never present a confident "latest" claim when the check failed — that
-        // reads as false reassurance (a production tool signals real state).
+        // A failed check claims no latest version: it shows "Unknown" and the reason.
         if (!string.IsNullOrEmpty(info.Error))
         {
             _latest.Text = "Unknown";
