@@ -11,7 +11,6 @@ using Autodesk.Revit.UI;
 using EvroLin.Core;
 using EvroLin.UI;
 using Microsoft.Win32;
-using RevitApp = Autodesk.Revit.UI.UIApplication;
 
 namespace EvroLin.Api;
 
@@ -206,7 +205,7 @@ public static class FolderPicker
         if (!string.IsNullOrEmpty(initialDir) && Directory.Exists(initialDir))
             dlg.SelectedPath = initialDir;
         // Wraps the Revit handle so the Windows Forms dialog stays modal over the Revit window.
-        var owner = new FolderPicker.Win32Owner(WindowHelper.RevitHandle);
+        var owner = new Win32Owner(WindowHelper.RevitHandle);
         return dlg.ShowDialog(owner) == System.Windows.Forms.DialogResult.OK
             ? dlg.SelectedPath : null;
     }
@@ -230,7 +229,7 @@ public sealed class ScriptOutput
     private bool _closedByScript;
     private DateTime _lastPump = DateTime.MinValue;
 
-    public ScriptOutput(string title, string scriptDir, RevitApp uiapp)
+    public ScriptOutput(string title, string scriptDir, UIApplication uiapp)
     {
         _title = string.IsNullOrWhiteSpace(title) ? "CA Tools" : title;
         _scriptDir = scriptDir;
@@ -593,7 +592,7 @@ public static class ElementLinks
     {
         public List<long> Ids = new();
 
-        public void Execute(RevitApp app)
+        public void Execute(UIApplication app)
         {
             try
             {

@@ -122,7 +122,7 @@ namespace EvroLin.Core
         {
             get
             {
-                System.Reflection.AssemblyInformationalVersionAttribute info = typeof(Paths).Assembly.GetCustomAttribute<System.Reflection.AssemblyInformationalVersionAttribute>();
+                AssemblyInformationalVersionAttribute info = typeof(Paths).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>();
                 if (info != null && !string.IsNullOrEmpty(info.InformationalVersion))
                 {
                     string raw = info.InformationalVersion;

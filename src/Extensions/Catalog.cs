@@ -79,14 +79,14 @@ namespace EvroLin.Extensions
             string json;
             // The cache file is keyed by a hash of the URL, so each catalog address keeps its own
             // offline copy.
-            var cachePath = System.IO.Path.Combine(Paths.CacheDir, "catalogs", RibbonNames.Hash(url) + ".json");
+            var cachePath = Path.Combine(Paths.CacheDir, "catalogs", RibbonNames.Hash(url) + ".json");
 
             if (ExtensionInstaller.IsHttp(url))
             {
                 try
                 {
                     json = ExtensionInstaller.DownloadString(url);
-                    Paths.EnsureDir(System.IO.Path.GetDirectoryName(cachePath));
+                    Paths.EnsureDir(Path.GetDirectoryName(cachePath));
                     // The cache is rewritten only after a successful download, so a failed fetch
                     // never overwrites the last good copy.
                     File.WriteAllText(cachePath, json, Encoding.UTF8);

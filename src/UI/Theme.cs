@@ -210,7 +210,7 @@ namespace EvroLin.UI
 
         public static TextBox TextBox(string text = "")
         {
-            var tb = new TextBox
+            return new TextBox
             {
                 Text = text,
                 Background = Bg,
@@ -222,7 +222,6 @@ namespace EvroLin.UI
                 Margin = new Thickness(4),
                 VerticalContentAlignment = VerticalAlignment.Center
             };
-            return tb;
         }
 
         public static CheckBox CheckBox(string text, bool value)
