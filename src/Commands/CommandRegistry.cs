@@ -19,9 +19,9 @@ namespace EvroLin.Commands
         private static readonly object Sync = new object();
         private static readonly Dictionary<string, int> SlotByUid = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         /// <summary>
-        /// Array size must match SlotCount; Resolve bounds-checks against SlotCount, not the array.
+        /// One entry per slot class; Resolve bounds-checks against SlotCount.
         /// </summary>
-        private static readonly UiNode[] _slots = new UiNode[2000];
+        private static readonly UiNode[] _slots = new UiNode[SlotCount];
         private static int _nextFree;
         private const int SlotCount = 2000;
         private const string SlotNamespace = "EvroLin.Commands.Slots.";

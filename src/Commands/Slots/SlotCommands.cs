@@ -5,7 +5,7 @@ using Autodesk.Revit.UI;
 namespace EvroLin.Commands.Slots;
 
 /// <summary>
-/// Base class for the pre-registered command slots (Cmd0000..Cmd0103). All slots live in the add-in
+/// Base class for the pre-registered command slots (Cmd0000..Cmd1999). All slots live in the add-in
 /// assembly but resolve, by their class name, to whatever tool their ribbon button was assigned to.
 /// </summary>
 public abstract class SlotCommand : IExternalCommand
@@ -40,7 +40,7 @@ public abstract class SlotCommand : IExternalCommand
 /// <summary>
 /// Each slot is a separate empty sealed class because Revit binds a button to a command class by
 /// name. The size of this fixed pool caps how many extension tools can have ribbon buttons at once,
-/// and the range is Cmd0000 through Cmd0103, which is 104 slots. Every slot needs the Transaction
+/// and the range is Cmd0000 through Cmd1999, which is 2000 slots. Every slot needs the Transaction
 /// attribute and must derive from SlotCommand. New slots must keep the four-digit numbering so that
 /// their names line up with the names the registry resolves.
 /// </summary>
